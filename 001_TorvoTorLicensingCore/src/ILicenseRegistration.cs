@@ -25,9 +25,9 @@ namespace TorvoTor.Licensing.Core
     Either<string, Unit> InstallPowerPointTrial(int timeSeconds = 0);
     void DeleteTrial();
     bool VerifyLicense(LicenseData license);
-    LicenseData GenerateLicense(string email, LicenseType licenseType, LicenseVersion licenseVersion = LicenseVersion.v3,
+    LicenseData GenerateLicense(string email, LicenseType licenseType, LicenseVersion licenseVersion = LicenseVersion.V3,
       Dictionary<string, string> properties = null);
     IEnumerable<LicenseData> GenerateLicenses(int number, string email = "", LicenseType licenseType = LicenseType.All,
-      LicenseVersion licenseVersion = LicenseVersion.v3, Dictionary<string, string> properties = null);
+      LicenseVersion licenseVersion = LicenseVersion.V3, Dictionary<string, string> properties = null);
   }
 }

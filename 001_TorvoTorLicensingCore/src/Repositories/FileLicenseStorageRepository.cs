@@ -48,6 +48,20 @@ namespace TorvoTor.Licensing.Core.Repositories
 
                     while ((line = sr.ReadLine()) != null)
                     {
+                        if (line.IndexOf("E\"", StringComparison.Ordinal) == 0)
+                        {
+                            var emailStart = line.IndexOf("\"", StringComparison.Ordinal);
+                            license.Email = line.Substring(emailStart + 1, line.Length - emailStart - 1);
+                            continue;
+                        }
+
+                        if (line.IndexOf("N\"", StringComparison.Ordinal) == 0)
+                        {
+                            var nameStart = line.IndexOf("\"", StringComparison.Ordinal);
+                            license.Name = line.Substring(nameStart + 1, line.Length - nameStart - 1);
+                            continue;
+                        }
+
                         var keyStart = line.LastIndexOf("\"", StringComparison.Ordinal);
                         var keyEnd = line.LastIndexOf("D", StringComparison.Ordinal);
                         if (keyStart > -1 && keyEnd > -1)
@@ -70,19 +84,6 @@ namespace TorvoTor.Licensing.Core.Repositories
                                 readCount++;
                             }
                             continue;
-                        }
-
-                        if (line.IndexOf("E\"", StringComparison.Ordinal) == 0)
-                        {
-                            var emailStart = line.IndexOf("=", StringComparison.Ordinal);
-                            license.Email = line.Substring(emailStart + 1, line.Length - emailStart - 1);
-                            continue;
-                        }
-
-                        if (line.IndexOf("N\"", StringComparison.Ordinal) == 0)
-                        {
-                            var nameStart = line.IndexOf("=", StringComparison.Ordinal);
-                            license.Name = line.Substring(nameStart + 1, line.Length - nameStart - 1);
                         }
                     }
 
