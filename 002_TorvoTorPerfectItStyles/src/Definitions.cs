@@ -1619,7 +1619,7 @@ namespace TorvoTor.PerfectIt.Styles
                 if (dbAction == DataBaseAction.AddNewStyleSheet)
 				{
 					//First we query the blank table to get the structure for the new table
-					strSQL = "SELECT * FROM " + strUid + "BlankStyleSheet " + strUid;
+					strSQL = "SELECT * FROM " + strUid + "BlankStyleSheet" + strUid;
 					da = new SqlCeDataAdapter(strSQL, con);
 					DataSet ds = new DataSet(strTableName);
 					da.Fill(ds, strTableName);
@@ -4132,7 +4132,7 @@ namespace TorvoTor.PerfectIt.Styles
 									{
 										// The style takes the folder's last path segment, so
 										// "...\Legal" becomes "Legal".
-										int intSlashPosition = strPossibleFolders[x].LastIndexOf("\\");
+										int intSlashPosition = strPossibleFolders[x].LastIndexOf(Path.DirectorySeparatorChar);
 										string strLessSlash = strPossibleFolders[x].Substring(intSlashPosition + 1,
 											strPossibleFolders[x].Length - (intSlashPosition + 1));
 										bool blnRunOldStyle = true;
