@@ -2323,13 +2323,13 @@ namespace TorvoTor.PerfectIt.Styles
 			        }
 			    }
 
-			    if (dr["testNumber"] == strConsistency)
+			    if (dr["testNumber"].ToString() == strConsistency)
 			    {
-			        if (dr["styleRule_PreferenceName"] == "No hyphen")
+			        if (dr["styleRule_PreferenceName"].ToString() == "No hyphen")
 			        {
 			            dr["styleRule_PreferenceName"] = string.Copy(prefs[2]);
 			        }
-			        else if (dr["styleRule_PreferenceName"] == "Do not test")
+			        else if (dr["styleRule_PreferenceName"].ToString() == "Do not test")
 			        {
 			            dr["styleRule_PreferenceName"] = string.Copy(prefs[4]);
 			            dr["styleRule_PreferenceID"] = "4";
