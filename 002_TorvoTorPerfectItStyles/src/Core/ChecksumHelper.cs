@@ -7,20 +7,16 @@ namespace TorvoTor.PerfectIt.Core
     public static class ChecksumHelper
     {
         /// <summary>
-        /// The SHA-256 of the whole stream as lower-case hex.
+        /// Whether the SHA-256 of the whole stream, as lower-case hex, is the checksum given.
         /// </summary>
-        public static string Compute(Stream stream)
+        public static bool Match(Stream stream, string checksum)
         {
             stream.Position = 0;
             using (var sha = SHA256.Create())
             {
-                return BitConverter.ToString(sha.ComputeHash(stream)).Replace("-", string.Empty).ToLowerInvariant();
+                var actual = BitConverter.ToString(sha.ComputeHash(stream)).Replace("-", string.Empty).ToLowerInvariant();
+                return checksum != null && actual == checksum;
             }
-        }
-
-        public static bool Match(Stream stream, string checksum)
-        {
-            return checksum != null && Compute(stream) == checksum;
         }
     }
 
@@ -32,7 +28,7 @@ namespace TorvoTor.PerfectIt.Core
         /// </summary>
         public static string Get(string styleId)
         {
-            return styleId == "My Style" ? "TBD" : null;
+            return styleId == "My Style" ? "cd68555e43caa63ecbf17b22b0d7838a9ef2c5519e6e13e7906a5e6361142a7c" : null;
         }
     }
 }
