@@ -2,7 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using Mono.Data.Sqlite;
-using TorvoTor.Logging;
+using TorvoTor.Licensing.Core.Tests;
 using Xunit;
 
 [assembly: CollectionBehavior(DisableTestParallelization = true)]
@@ -37,15 +37,7 @@ namespace TorvoTor.PerfectIt.Styles.Tests
         public static string Create(string file)
         {
             Directory.CreateDirectory(Path.GetDirectoryName(file));
-            using (var connection = new SqliteConnection("Data Source=" + file))
-            {
-                connection.Open();
-                using (var command = new SqliteCommand(System.IO.File.ReadAllText(Script), connection))
-                {
-                    command.ExecuteNonQuery();
-                }
-            }
-
+            Execute(file, System.IO.File.ReadAllText(Script));
             return file;
         }
 
@@ -74,21 +66,21 @@ namespace TorvoTor.PerfectIt.Styles.Tests
             return rows;
         }
 
+        public static void Execute(string file, string sql)
+        {
+            using (var connection = new SqliteConnection("Data Source=" + file))
+            {
+                connection.Open();
+                using (var command = new SqliteCommand(sql, connection))
+                {
+                    command.ExecuteNonQuery();
+                }
+            }
+        }
+
         public void Dispose()
         {
             Directory.Delete(Folder, true);
         }
-    }
-
-    public class TestLogger : ILoggerService
-    {
-        public List<string> Messages { get; } = new List<string>();
-
-        public void LogDebug(Exception exception) => Messages.Add(exception.ToString());
-        public void LogDebug(string message) => Messages.Add(message);
-        public void LogInfo(string message) => Messages.Add(message);
-        public void LogWarning(Exception exception) => Messages.Add(exception.ToString());
-        public void LogError(Exception exception) => Messages.Add(exception.ToString());
-        public void LogCritical(Exception exception) => Messages.Add(exception.ToString());
     }
 }

@@ -128,11 +128,7 @@ namespace TorvoTor.PerfectIt.Styles.Tests
         {
             definitions.DatabaseDo(Definitions.DataBaseAction.AddNewStyleSheet, "Empty");
             definitions.CurrentStyle = "Empty";
-            new Mono.Data.Sqlite.SqliteConnection("Data Source=" + db.File).Using(connection =>
-            {
-                connection.Open();
-                new Mono.Data.Sqlite.SqliteCommand("DELETE FROM Empty", connection).ExecuteNonQuery();
-            });
+            StyleDatabase.Execute(db.File, "DELETE FROM Empty");
             Assert.Equal(32, definitions.GetUID());
             definitions.AddExtraRows();
             Assert.Empty(db.Rows("Empty"));
@@ -208,17 +204,6 @@ namespace TorvoTor.PerfectIt.Styles.Tests
             Assert.Equal(SqlDbType.DateTime, Definitions.GetSqlDBTypeFromType(typeof(DateTime)));
             Assert.ThrowsAny<Exception>(() => Definitions.GetSqlDBTypeFromType(typeof(byte[])));
             Assert.Equal("NVarChar", Definitions.GetSqlServerCETypeName(SqlDbType.NVarChar, -1));
-        }
-    }
-
-    internal static class DisposableExtensions
-    {
-        public static void Using<T>(this T disposable, Action<T> action) where T : IDisposable
-        {
-            using (disposable)
-            {
-                action(disposable);
-            }
         }
     }
 }

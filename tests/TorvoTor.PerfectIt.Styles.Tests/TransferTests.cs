@@ -224,11 +224,7 @@ namespace TorvoTor.PerfectIt.Styles.Tests
         [Fact]
         public void FillPreferences_AddsFoldWordsWhenNumberFoldIsSet()
         {
-            new Mono.Data.Sqlite.SqliteConnection("Data Source=" + db.File).Using(connection =>
-            {
-                connection.Open();
-                new Mono.Data.Sqlite.SqliteCommand("UPDATE \"My Style\" SET styleRule_PreferenceID = 1 WHERE styleRule_Description = 'Number-fold'", connection).ExecuteNonQuery();
-            });
+            StyleDatabase.Execute(db.File, "UPDATE \"My Style\" SET styleRule_PreferenceID = 1 WHERE styleRule_Description = 'Number-fold'");
             StyleResults results = null;
             var reader = definitions;
             reader.FillPreferences(ref reader, ref results, (int)Configuration.TestTypes.HyphenationVariants);
