@@ -44,7 +44,7 @@ namespace TorvoTor.Licensing.Core.Helpers
                        SecurityKeyName);
                 }
 
-                setRegistryValue.Invoke("TrialEnd_d49d246b-a0aa-43e6-8a4e-ad97c2107b91", encryptedValue);
+                setRegistryValue.Invoke(WordTrialExpiry.RegistryKeyName, encryptedValue);
 
                 return true;
             }
@@ -65,7 +65,7 @@ namespace TorvoTor.Licensing.Core.Helpers
                 return TrialExpiryData.Empty;
             }
 
-            string trialExpiryCombinedDate = Convert.ToString(getRegistryValue("TrialEnd_d49d246b-a0aa-43e6-8a4e-ad97c2107b91"));
+            string trialExpiryCombinedDate = Convert.ToString(getRegistryValue(WordTrialExpiry.RegistryKeyName));
 
             logger.LogInfo($"Current encrypted trial expiry from registry is {trialExpiryCombinedDate}.");
 
