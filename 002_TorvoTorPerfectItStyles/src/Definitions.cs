@@ -198,6 +198,7 @@ namespace TorvoTor.PerfectIt.Styles
 							DatabaseDo(DataBaseAction.AddNewStyleSheet, "My Style");
 							strTables[i] = "My Style";
 							blnMyStyleExists = true;
+							break;
 						}
 					}
 				}

@@ -48,6 +48,10 @@ namespace TorvoTor.PerfectIt.Styles.Tests
             Assert.Equal(new[] { "My Style", "UK Spelling 2.1", "House \"Style\"" }, definitions.GetStyleNames());
             definitions.innoData = true;
             Assert.Equal(new[] { "My Style", "House \"Style\"", null }, definitions.GetTables());
+
+            definitions.DatabaseDo(Definitions.DataBaseAction.DeleteStyleSheet, "My Style");
+            definitions.DatabaseDo(Definitions.DataBaseAction.AddNewStyleSheet, "WHO Style 1.0");
+            Assert.Equal(new[] { "House \"Style\"", "My Style", null }, definitions.GetStyleNames());
         }
 
         [Fact]
