@@ -2828,6 +2828,7 @@ namespace TorvoTor.PerfectIt.Styles
 													} else if (arrNumeralTemp[z].IndexOf("-") == -1) {
 														lngStylePrefID = (int) Configuration.TestTypes.HyphenationVariants;
 													} else {
+														lngStylePrefID = (int) Configuration.TestTypes.Hyphenation;
 														blnBothYesNo = true;
 													}
 												}
@@ -2852,6 +2853,8 @@ namespace TorvoTor.PerfectIt.Styles
 												oTest = new Test(logger, (Configuration.TestTypes) lngStylePrefID, Configuration.TestRunTypes.Normal, "");
 												dr["testName"] = oTest.TestType.DisplayName;
 												dr["testNumber"] = Convert.ToString(lngStylePrefID);
+												dr["uniqueID"] = Convert.ToString(lngUID);
+												lngUID += 1;
 												ds.Tables[iTableCount].Rows.Add(dr);
 											}
 										}

@@ -101,7 +101,7 @@ namespace TorvoTor.PerfectIt.Styles.Tests
                                         "[Bullet/List Punctuation]\n1;0;2;3;\n" +
                                         "[Bullet/List Capitals]\n1;Uppercase;2;lowercase;\n";
 
-        private const string ExclusionText = "[Hyphenation excluded]\nco operate;Nonstop;\n" +
+        private const string ExclusionText = "[Hyphenation excluded]\nco operate;Nonstop;re-use;\n" +
                                              "[Contractions excluded]\nDon't;\n" +
                                              "[Phrases in capitals excluded]\nUNITED NATIONS;\n" +
                                              "[Abbreviations excluded]\nNASA;\n";
@@ -129,6 +129,8 @@ namespace TorvoTor.PerfectIt.Styles.Tests
             Assert.Equal(":remove:37:", Rule("TODO"));
             Assert.Equal("::1:True", Rule("co operate"));
             Assert.Equal("::2:True", Rule("nonstop"));
+            Assert.Equal("::1:True|::2:True", Rule("re-use"));
+            Assert.Equal(rows.Count, rows.Select(r => r["uniqueID"]).Where(id => !(id is DBNull)).Distinct().Count());
             Assert.Equal("::12:True", Rule("don't"));
             Assert.Equal("::26:True", Rule("United Nations"));
             Assert.Equal("::16:True", Rule("NASA"));
