@@ -226,7 +226,7 @@ namespace TorvoTor.PerfectIt.Styles.Tests
         [Fact]
         public void FillPreferences_AddsFoldWordsWhenNumberFoldIsSet()
         {
-            StyleDatabase.Execute(db.File, "UPDATE \"My Style\" SET styleRule_PreferenceID = 1 WHERE styleRule_Description = 'Number-fold'");
+            definitions.AddItem(14, "My Style", strStyleDescription: "Number-fold", strStylePrefName: "On");
             StyleResults results = null;
             var reader = definitions;
             reader.FillPreferences(ref reader, ref results, (int)Configuration.TestTypes.HyphenationVariants);

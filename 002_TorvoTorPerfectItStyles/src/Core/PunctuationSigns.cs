@@ -27,6 +27,8 @@ namespace TorvoTor.PerfectIt.Core
                     return new[] { "Consistency", "With hyphen", "No hyphen", "Closed up", "Do not test" };
                 case (int)Configuration.TestTypes.MeasurementsAnalyzedWithWords:
                     return new[] { "Consistency", "Words", "Numerals" };
+                case (int)Configuration.TestTypes.Readability:
+                    return new[] { "Consistency", "On" };
                 case (int)Configuration.TestTypes.ListBulletPunctuating:
                 case (int)Configuration.TestTypes.ListBulletCapitalizing:
                     var names = PresentPunctuationNames();
