@@ -30,6 +30,12 @@ namespace StylesExample
             definitions.AddItem((int)Configuration.TestTypes.Spelling, "My Style", args[0], args[1]);
 
             definitions.BespokeExists((int)Configuration.TestTypes.Spelling);
+            if (definitions.HitError)
+            {
+                Console.WriteLine("The database could not be read.");
+                return 1;
+            }
+
             for (var row = 0; row <= definitions.arrFindReplace.GetUpperBound(0); row++)
             {
                 Console.WriteLine($"Spelling rule: {definitions.arrFindReplace[row, 0]} -> {definitions.arrFindReplace[row, 1]}");
