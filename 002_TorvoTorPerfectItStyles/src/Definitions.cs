@@ -1627,9 +1627,9 @@ namespace TorvoTor.PerfectIt.Styles
 
 					// Builds a CREATE TABLE statement from the template's columns; the adapter
 					// filled the template under strTableName, so that is the name in the
-					// statement.
+					// statement, and the replace doubles any ']' in it.
 					strSQL = GetCreateTableStatement(ds.Tables[0]);
-					strSQL = strSQL.Replace("CREATE TABLE []", "CREATE TABLE [" + EscapeName(strTableName, "]") + "]");
+					strSQL = strSQL.Replace("CREATE TABLE [" + strTableName + "]", "CREATE TABLE [" + EscapeName(strTableName, "]") + "]");
 					// Fill leaves MaxLength at -1, so text columns come out as bare "NVarChar";
 					// every one becomes "NVarChar (250)", then wordComment and
 					// styleRule_PreferenceName are widened to 1500. The widening must come second

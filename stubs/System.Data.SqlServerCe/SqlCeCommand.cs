@@ -1,5 +1,6 @@
 // Stand-in for SQL Server Compact's SqlCeCommand: the SQL runs as written on SQLite, but for the
-// catalog view INFORMATION_SCHEMA.TABLES, which is answered from sqlite_master.
+// catalog view INFORMATION_SCHEMA.TABLES, which is answered from sqlite_master, and a bracketed
+// name holding the escape ']]', which SQLite cannot read and so is double-quoted.
 using System.Text.RegularExpressions;
 using Mono.Data.Sqlite;
 
@@ -34,6 +35,8 @@ namespace System.Data.SqlServerCe
         internal SqliteCommand ToSqlite()
         {
             var sql = Regex.Replace(CommandText, @"\bINFORMATION_SCHEMA\.TABLES\b", Tables, RegexOptions.IgnoreCase);
+            sql = Regex.Replace(sql, @"\[((?:[^\]]|\]\])*\]\](?:[^\]]|\]\])*)\]",
+                match => "\"" + match.Groups[1].Value.Replace("]]", "]").Replace("\"", "\"\"") + "\"");
             var command = new SqliteCommand(sql, Connection.Inner);
             foreach (var parameter in Parameters)
             {

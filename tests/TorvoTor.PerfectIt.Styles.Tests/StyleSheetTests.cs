@@ -66,6 +66,10 @@ namespace TorvoTor.PerfectIt.Styles.Tests
             definitions.DatabaseDo(Definitions.DataBaseAction.DeleteStyleSheet, "House");
             Assert.True(definitions.HitError);
             definitions.HitError = false;
+
+            definitions.DatabaseDo(Definitions.DataBaseAction.AddNewStyleSheet, "House [UK]");
+            Assert.False(definitions.HitError);
+            Assert.Equal(new[] { "House [UK]" }, definitions.GetTables());
         }
 
         [Fact]
