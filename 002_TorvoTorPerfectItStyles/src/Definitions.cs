@@ -286,10 +286,10 @@ namespace TorvoTor.PerfectIt.Styles
 				this.Connect();
 				con.Open();
 
-				string strUid = "\"";
+				string strQuote = "\"";
 
                 string strSQL = string.Empty;
-                strSQL = "SELECT * FROM " + strUid + EscapeName(strTableName, strUid) + strUid;
+                strSQL = "SELECT * FROM " + strQuote + EscapeName(strTableName, strQuote) + strQuote;
 
                 SqlCeCommand cmd = new SqlCeCommand(strSQL, con);
 
@@ -367,7 +367,7 @@ namespace TorvoTor.PerfectIt.Styles
 				// Keyed by uniqueID; the adapter runs it once per modified row, filling each
 				// parameter from the column of the same name.
 				string strInsertCommand = @"
-                    update " + strUid + EscapeName(strTableName, strUid) + strUid + @"
+                    update " + strQuote + EscapeName(strTableName, strQuote) + strQuote + @"
                     set
                         searchFor = @searchFor,
                         replaceWith = @replaceWith,
@@ -387,7 +387,7 @@ namespace TorvoTor.PerfectIt.Styles
                     ";
 
 				string strInsert = @"
-                    insert into " + strUid + EscapeName(strTableName, strUid) + strUid + @"
+                    insert into " + strQuote + EscapeName(strTableName, strQuote) + strQuote + @"
                     (
                         uniqueID,
                         searchFor,
@@ -658,7 +658,7 @@ namespace TorvoTor.PerfectIt.Styles
 					this.Connect();
 					con.Open();
 
-                    string strUid = "\"";
+                    string strQuote = "\"";
 
                     string strSQL = string.Empty;
 
@@ -675,7 +675,7 @@ namespace TorvoTor.PerfectIt.Styles
                                 testNumber,
                                 caseSensitive,
                                 reportDescription
-                            FROM " + strUid + EscapeName(this.CurrentStyle, strUid) + strUid + @"              
+                            FROM " + strQuote + EscapeName(this.CurrentStyle, strQuote) + strQuote + @"              
                             WHERE  
                                 testNumber = " + FunctionChooser;
 
@@ -940,7 +940,7 @@ namespace TorvoTor.PerfectIt.Styles
 				this.Connect();
 				con.Open();
 
-                string strUid = "\"";
+                string strQuote = "\"";
 
                 string strSQL = string.Empty;
 
@@ -950,7 +950,7 @@ namespace TorvoTor.PerfectIt.Styles
                             styleRule_Description,
                             styleRule_PreferenceName,
                             styleRule_PreferenceID
-                        FROM " + strUid + EscapeName(this.CurrentStyle, strUid) + strUid + @"              
+                        FROM " + strQuote + EscapeName(this.CurrentStyle, strQuote) + strQuote + @"              
                         WHERE  
                             sectionToDisplay = 'textSections'";
 
@@ -1082,7 +1082,7 @@ namespace TorvoTor.PerfectIt.Styles
                 this.Connect();
 				con.Open();
 
-                string strUid = "\"";
+                string strQuote = "\"";
 
                 string strSQL = string.Empty;
 
@@ -1091,7 +1091,7 @@ namespace TorvoTor.PerfectIt.Styles
                             styleRule_Description,
                             styleRule_PreferenceName,
                             styleRule_PreferenceID
-                        FROM " + strUid + EscapeName(this.CurrentStyle, strUid) + strUid + @"              
+                        FROM " + strQuote + EscapeName(this.CurrentStyle, strQuote) + strQuote + @"              
                         WHERE  
                             sectionToDisplay = 'textSections'";
 
@@ -1261,7 +1261,7 @@ namespace TorvoTor.PerfectIt.Styles
 				    // Sets only the three preference columns, keyed by uniqueID, so the other
 				    // columns of these rows stay as stored.
 				    string strUpdate = @"
-                        update " + strUid + EscapeName(this.CurrentStyle, strUid) + strUid + @"
+                        update " + strQuote + EscapeName(this.CurrentStyle, strQuote) + strQuote + @"
                         set
                             styleRule_Description = @styleRule_Description,
                             styleRule_PreferenceName = @styleRule_PreferenceName,
@@ -1271,7 +1271,7 @@ namespace TorvoTor.PerfectIt.Styles
                         ";
 
 				    string strInsert = @"
-                        insert into " + strUid + EscapeName(this.CurrentStyle, strUid) + strUid + @"
+                        insert into " + strQuote + EscapeName(this.CurrentStyle, strQuote) + strQuote + @"
                         (
                             uniqueID,
                             styleRule_Description,
@@ -1390,7 +1390,7 @@ namespace TorvoTor.PerfectIt.Styles
 				this.Connect();
 				con.Open();
 
-				string strUid = "\"";
+				string strQuote = "\"";
 
 				string strSQL = string.Empty;
 
@@ -1405,7 +1405,7 @@ namespace TorvoTor.PerfectIt.Styles
                             wordComment,
                             testName,
                             testNumber
-                        FROM " + strUid + EscapeName(this.CurrentStyle, strUid) + strUid;
+                        FROM " + strQuote + EscapeName(this.CurrentStyle, strQuote) + strQuote;
 
 				SqlCeCommand cmd = new SqlCeCommand(strSQL, con);
 
@@ -1453,7 +1453,7 @@ namespace TorvoTor.PerfectIt.Styles
 				this.Connect();
 				con.Open();
 
-				string strUid = "\"";
+				string strQuote = "\"";
 
 				//Query the database 
 				string strSQL = string.Empty;
@@ -1469,7 +1469,7 @@ namespace TorvoTor.PerfectIt.Styles
                             wordComment,
                             testName,
                             testNumber
-                        FROM " + strUid + EscapeName(this.CurrentStyle, strUid) + strUid;
+                        FROM " + strQuote + EscapeName(this.CurrentStyle, strQuote) + strQuote;
 
 				SqlCeCommand cmd = new SqlCeCommand(strSQL, con);
 				da = new SqlCeDataAdapter(strSQL, con);
@@ -1491,7 +1491,7 @@ namespace TorvoTor.PerfectIt.Styles
 				}
 
 				cmd = new SqlCeCommand(@"
-                    insert into " + strUid + EscapeName(this.CurrentStyle, strUid) + strUid + @"
+                    insert into " + strQuote + EscapeName(this.CurrentStyle, strQuote) + strQuote + @"
                     (
                         uniqueID,
                         searchFor,
@@ -1613,14 +1613,14 @@ namespace TorvoTor.PerfectIt.Styles
 				this.Connect();
 				con.Open();
 
-				string strUid = "\"";
+				string strQuote = "\"";
 
 				string strSQL = string.Empty;
 
                 if (dbAction == DataBaseAction.AddNewStyleSheet)
 				{
 					//First we query the blank table to get the structure for the new table
-					strSQL = "SELECT * FROM " + strUid + "BlankStyleSheet" + strUid;
+					strSQL = "SELECT * FROM " + strQuote + "BlankStyleSheet" + strQuote;
 					da = new SqlCeDataAdapter(strSQL, con);
 					DataSet ds = new DataSet(strTableName);
 					da.Fill(ds, strTableName);
@@ -1644,12 +1644,12 @@ namespace TorvoTor.PerfectIt.Styles
 
 					// Copies the template's default rows into the new table; SELECT * lines up
 					// because the new table was created with the template's column order.
-					strSQL = "INSERT INTO " + strUid + EscapeName(strTableName, strUid) + strUid + " SELECT * FROM BlankStyleSheet";
+					strSQL = "INSERT INTO " + strQuote + EscapeName(strTableName, strQuote) + strQuote + " SELECT * FROM BlankStyleSheet";
 					cmd = new SqlCeCommand(strSQL, con);
 					cmd.ExecuteNonQuery();
 				} else if (dbAction == DataBaseAction.DeleteStyleSheet) {
 					// Dropping the table removes the sheet and all its rules in one statement.
-					strSQL = "DROP TABLE " + strUid + EscapeName(strTableName, strUid) + strUid;
+					strSQL = "DROP TABLE " + strQuote + EscapeName(strTableName, strQuote) + strQuote;
 					SqlCeCommand cmd = new SqlCeCommand(strSQL, con);
 					cmd.ExecuteNonQuery();
 				}
@@ -1729,11 +1729,11 @@ namespace TorvoTor.PerfectIt.Styles
 				this.Connect(strOldVersionFolder);
 				con.Open();
 
-				string strUid = "\"";
+				string strQuote = "\"";
 
 				string strSQL = string.Empty;
 
-				strSQL = "SELECT * FROM " + strUid + EscapeName(strTableName, strUid) + strUid;
+				strSQL = "SELECT * FROM " + strQuote + EscapeName(strTableName, strQuote) + strQuote;
 				DataTable dt = new DataTable();
 
 				da = new SqlCeDataAdapter(strSQL, con);
@@ -1805,11 +1805,11 @@ namespace TorvoTor.PerfectIt.Styles
 				this.Connect();
 				con.Open();
 
-				string strUid = "\"";
+				string strQuote = "\"";
 
                 string strSQL = string.Empty;
 
-				strSQL = "SELECT * FROM " + strUid + EscapeName(strTableName, strUid) + strUid;
+				strSQL = "SELECT * FROM " + strQuote + EscapeName(strTableName, strQuote) + strQuote;
 
 				SqlCeCommand cmd = new SqlCeCommand(strSQL, con);
 
@@ -2121,7 +2121,7 @@ namespace TorvoTor.PerfectIt.Styles
 				if (blnReadOnly) {
 					//Now we want to do the bit that saves (excluding the read only line).
 					string strInsertCommand = @"
-                        update " + strUid + EscapeName(strTableName, strUid) + strUid + @"
+                        update " + strQuote + EscapeName(strTableName, strQuote) + strQuote + @"
                         set
                             searchFor = @searchFor,
                             replaceWith = @replaceWith,
@@ -2143,7 +2143,7 @@ namespace TorvoTor.PerfectIt.Styles
                         ";
 
 					string strInsert = @"
-                        insert into " + strUid + EscapeName(strTableName, strUid) + strUid + @"
+                        insert into " + strQuote + EscapeName(strTableName, strQuote) + strQuote + @"
                         (
                             uniqueID,
                             searchFor,
@@ -2350,7 +2350,7 @@ namespace TorvoTor.PerfectIt.Styles
 				this.Connect();
 				con.Open();
 
-				string strUid = "\"";
+				string strQuote = "\"";
 
 				string strSQL = string.Empty;
 				// Cleared before the query so a sheet without the marker, or a failed query,
@@ -2365,7 +2365,7 @@ namespace TorvoTor.PerfectIt.Styles
                             styleRule_PreferenceID,
                             testName,
                             testNumber
-                        FROM " + strUid + EscapeName(this.CurrentStyle, strUid) + strUid + @"              
+                        FROM " + strQuote + EscapeName(this.CurrentStyle, strQuote) + strQuote + @"              
                         WHERE  
                             testNumber = 0";
 
@@ -2452,12 +2452,12 @@ namespace TorvoTor.PerfectIt.Styles
                 this.Connect();
 				con.Open();
 
-				string strUid = "\"";
+				string strQuote = "\"";
 
                 string strSQL = string.Empty;
 
 				//Now open that table, and add a lot of rows to it.
-				strSQL = "SELECT * FROM " + strUid + EscapeName(strTableName, strUid) + strUid;
+				strSQL = "SELECT * FROM " + strQuote + EscapeName(strTableName, strQuote) + strQuote;
 
 				SqlCeCommand cmd = new SqlCeCommand(strSQL, con);
 
@@ -3053,7 +3053,7 @@ namespace TorvoTor.PerfectIt.Styles
 
 				//Save the array into the database
                 string strInsertCommand = @"
-                    update " + strUid + EscapeName(strTableName, strUid) + strUid + @"
+                    update " + strQuote + EscapeName(strTableName, strQuote) + strQuote + @"
                     set
                         searchFor = @searchFor,
                         replaceWith = @replaceWith,
@@ -3073,7 +3073,7 @@ namespace TorvoTor.PerfectIt.Styles
                     ";
 
 				string strInsert = @"
-                    insert into " + strUid + EscapeName(strTableName, strUid) + strUid + @"
+                    insert into " + strQuote + EscapeName(strTableName, strQuote) + strQuote + @"
                     (
                         uniqueID,
                         searchFor,
@@ -3231,12 +3231,12 @@ namespace TorvoTor.PerfectIt.Styles
 					string strTableName = strTables[x];
 					this.CurrentStyle = strTableName;
 
-					string strUid = "\"";
+					string strQuote = "\"";
 
 					string strSQL = string.Empty;
 
 					//Query the database
-					strSQL = "SELECT * FROM " + strUid + EscapeName(strTableName, strUid) + strUid;
+					strSQL = "SELECT * FROM " + strQuote + EscapeName(strTableName, strQuote) + strQuote;
 
 					SqlCeCommand cmd = new SqlCeCommand(strSQL, con);
 
@@ -3268,7 +3268,7 @@ namespace TorvoTor.PerfectIt.Styles
 					}
 
 					cmd = new SqlCeCommand(@"
-                        insert into " + strUid + EscapeName(strTableName, strUid) + strUid + @"
+                        insert into " + strQuote + EscapeName(strTableName, strQuote) + strQuote + @"
                         (
                             uniqueID,                            
                             styleRule_Description,
