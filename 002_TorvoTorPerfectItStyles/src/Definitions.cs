@@ -366,7 +366,7 @@ namespace TorvoTor.PerfectIt.Styles
 
 				// Keyed by uniqueID; the adapter runs it once per modified row, filling each
 				// parameter from the column of the same name.
-				string strInsertCommand = @"
+				string strUpdate = @"
                     update " + strQuote + EscapeName(strTableName, strQuote) + strQuote + @"
                     set
                         searchFor = @searchFor,
@@ -426,7 +426,7 @@ namespace TorvoTor.PerfectIt.Styles
 				// second, with the same parameter list on each.
 				for (i = 0; i <= 1; i++) {
 					if (i == 0) {
-						cmd = new SqlCeCommand(strInsertCommand, con);
+						cmd = new SqlCeCommand(strUpdate, con);
 					} else {
 						cmd = new SqlCeCommand(strInsert, con);
 					}
@@ -2120,7 +2120,7 @@ namespace TorvoTor.PerfectIt.Styles
 				// sectionToDisplay, so text-section rows keep that column.
 				if (blnReadOnly) {
 					//Now we want to do the bit that saves (excluding the read only line).
-					string strInsertCommand = @"
+					string strUpdate = @"
                         update " + strQuote + EscapeName(strTableName, strQuote) + strQuote + @"
                         set
                             searchFor = @searchFor,
@@ -2182,7 +2182,7 @@ namespace TorvoTor.PerfectIt.Styles
 
 					for (int i = 0; i < 2; i++) {
 						if (i == 0) {
-							cmd = new SqlCeCommand(strInsertCommand, con);
+							cmd = new SqlCeCommand(strUpdate, con);
 						} else {
 							cmd = new SqlCeCommand(strInsert, con);
 						}
@@ -3052,7 +3052,7 @@ namespace TorvoTor.PerfectIt.Styles
 				UpdateTestNumbers(ref dt);
 
 				//Save the array into the database
-                string strInsertCommand = @"
+                string strUpdate = @"
                     update " + strQuote + EscapeName(strTableName, strQuote) + strQuote + @"
                     set
                         searchFor = @searchFor,
@@ -3111,7 +3111,7 @@ namespace TorvoTor.PerfectIt.Styles
 				for (int i = 0; i < 2; i++) {
 
 					if (i == 0) {
-						cmd = new SqlCeCommand(strInsertCommand, con);
+						cmd = new SqlCeCommand(strUpdate, con);
 					} else {
 						cmd = new SqlCeCommand(strInsert, con);
 					}
