@@ -297,13 +297,13 @@ namespace TorvoTor.PerfectIt.Styles
 
 				DataSet ds = new DataSet(strTableName);
 				da.Fill(ds, strTableName);
-				int iTableCount = 0;
-				DataTable dt = ds.Tables[iTableCount];
+				int iTableIndex = 0;
+				DataTable dt = ds.Tables[iTableIndex];
                 // testName is stored as the display name of the test with this number, which
                 // UpdateTestNumbers later relies on to rebuild test numbers.
                 string strTestName = new Test(logger, (Configuration.TestTypes) iTestNumber, Configuration.TestRunTypes.Normal, "").TestType.DisplayName;
                 int i;
-                int strStylePrefID = 0;
+                int iStylePrefID = 0;
 
 				// An exclusion is stored as searchFor holding the ignored text with ignoreWord
 				// "True", which BespokeExists later collects into strExclude.
@@ -316,7 +316,7 @@ namespace TorvoTor.PerfectIt.Styles
 					for (i = 0; i <= prefs.GetUpperBound(0); i++) {
 						if (!string.IsNullOrEmpty(prefs[i])) {
 							if (prefs[i].ToUpper() == strStylePrefName.ToUpper()) {
-								strStylePrefID = i;
+								iStylePrefID = i;
 								break;
 							}
 						}
@@ -326,7 +326,7 @@ namespace TorvoTor.PerfectIt.Styles
 				// No preference name means a new row in the Added state, which Update sends
 				// through the insert command.
 				if (string.IsNullOrEmpty(strStylePrefName)) {
-					DataRow dr = ds.Tables[iTableCount].NewRow();
+					DataRow dr = ds.Tables[iTableIndex].NewRow();
 					dr["searchFor"] = strSearch;
 					dr["replaceWith"] = strReplace;
 					dr["testName"] = strTestName;
@@ -335,9 +335,9 @@ namespace TorvoTor.PerfectIt.Styles
 					if (!string.IsNullOrEmpty(strIgnore)) {
 						dr["ignoreWord"] = strIgnore;
 					}
-                    ds.Tables[iTableCount].Rows.Add(dr);
+                    ds.Tables[iTableIndex].Rows.Add(dr);
 				} else {
-					foreach (DataRow dr in ds.Tables[iTableCount].Rows)
+					foreach (DataRow dr in ds.Tables[iTableIndex].Rows)
 					{
 					    if (Convert.ToString(iTestNumber) == dr["testNumber"].ToString())
 					    {
@@ -350,14 +350,14 @@ namespace TorvoTor.PerfectIt.Styles
 					            if (dr["styleRule_Description"].ToString() == strStyleDescription)
 					            {
 					                dr["styleRule_PreferenceName"] = strStylePrefName;
-					                dr["styleRule_PreferenceID"] = Convert.ToString(strStylePrefID);
+					                dr["styleRule_PreferenceID"] = Convert.ToString(iStylePrefID);
 					                break;
 					            }
 					        }
 					        else
 					        {
 					            dr["styleRule_PreferenceName"] = strStylePrefName;
-					            dr["styleRule_PreferenceID"] = Convert.ToString(strStylePrefID);
+					            dr["styleRule_PreferenceID"] = Convert.ToString(iStylePrefID);
 					        }
 					    }
 					}
@@ -434,7 +434,7 @@ namespace TorvoTor.PerfectIt.Styles
 					// Each parameter is bound to a source column of the same name when the table
 					// has it, so the adapter reads each row's value; a table without that column
 					// gets a fixed DBNull so the statement still has every parameter it names.
-					if (ds.Tables[iTableCount].Columns.Contains("uniqueID")) {
+					if (ds.Tables[iTableIndex].Columns.Contains("uniqueID")) {
 						// Text sizes of 250, and 1500 for wordComment and
 						// styleRule_PreferenceName, match the column widths DatabaseDo gives new
 						// tables.
@@ -443,69 +443,69 @@ namespace TorvoTor.PerfectIt.Styles
 						cmd.Parameters.AddWithValue("@uniqueID", DBNull.Value);
 					}
 
-					if (ds.Tables[iTableCount].Columns.Contains("searchFor")) {
+					if (ds.Tables[iTableIndex].Columns.Contains("searchFor")) {
 						cmd.Parameters.Add("@searchFor", SqlDbType.NVarChar, 250, "searchFor");
 					} else {
 						cmd.Parameters.AddWithValue("@searchFor", DBNull.Value);
 					}
-					if (ds.Tables[iTableCount].Columns.Contains("replaceWith")) {
+					if (ds.Tables[iTableIndex].Columns.Contains("replaceWith")) {
 						cmd.Parameters.Add("@replaceWith", SqlDbType.NVarChar, 250, "replaceWith");
 					} else {
 						cmd.Parameters.AddWithValue("@replaceWith", DBNull.Value);
 					}
-					if (ds.Tables[iTableCount].Columns.Contains("ignoreWord")) {
+					if (ds.Tables[iTableIndex].Columns.Contains("ignoreWord")) {
 						cmd.Parameters.Add("@ignoreWord", SqlDbType.Bit, 1, "ignoreWord");
 					} else {
 						cmd.Parameters.AddWithValue("@ignoreWord", DBNull.Value);
 					}
-					if (ds.Tables[iTableCount].Columns.Contains("wordComment")) {
+					if (ds.Tables[iTableIndex].Columns.Contains("wordComment")) {
 						cmd.Parameters.Add("@wordComment", SqlDbType.NVarChar, 1500, "wordComment");
 					} else {
 						cmd.Parameters.AddWithValue("@wordComment", DBNull.Value);
 					}
-					if (ds.Tables[iTableCount].Columns.Contains("wordCategory")) {
+					if (ds.Tables[iTableIndex].Columns.Contains("wordCategory")) {
 						cmd.Parameters.Add("@wordCategory", SqlDbType.Int, 4, "wordCategory");
 					} else {
 						cmd.Parameters.AddWithValue("@wordCategory", DBNull.Value);
 					}
-					if (ds.Tables[iTableCount].Columns.Contains("styleRule_Description")) {
+					if (ds.Tables[iTableIndex].Columns.Contains("styleRule_Description")) {
 						cmd.Parameters.Add("@styleRule_Description", SqlDbType.NVarChar, 250, "styleRule_Description");
 					} else {
 						cmd.Parameters.AddWithValue("@styleRule_Description", DBNull.Value);
 					}
-					if (ds.Tables[iTableCount].Columns.Contains("styleRule_PreferenceName")) {
+					if (ds.Tables[iTableIndex].Columns.Contains("styleRule_PreferenceName")) {
 						cmd.Parameters.Add("@styleRule_PreferenceName", SqlDbType.NVarChar, 1500,
 							"styleRule_PreferenceName");
 					} else {
 						cmd.Parameters.AddWithValue("@styleRule_PreferenceName", DBNull.Value);
 					}
-					if (ds.Tables[iTableCount].Columns.Contains("styleRule_PreferenceID")) {
+					if (ds.Tables[iTableIndex].Columns.Contains("styleRule_PreferenceID")) {
 						cmd.Parameters.Add("@styleRule_PreferenceID", SqlDbType.Int, 4, "styleRule_PreferenceID");
 					} else {
 						cmd.Parameters.AddWithValue("@styleRule_PreferenceID", DBNull.Value);
 					}
-					if (ds.Tables[iTableCount].Columns.Contains("testName")) {
+					if (ds.Tables[iTableIndex].Columns.Contains("testName")) {
 						cmd.Parameters.Add("@testName", SqlDbType.NVarChar, 250, "testName");
 					} else {
 						cmd.Parameters.AddWithValue("@testName", DBNull.Value);
 					}
-					if (ds.Tables[iTableCount].Columns.Contains("testNumber")) {
+					if (ds.Tables[iTableIndex].Columns.Contains("testNumber")) {
 						cmd.Parameters.Add("@testNumber", SqlDbType.Int, 4, "testNumber");
 					} else {
 						cmd.Parameters.AddWithValue("@testNumber", DBNull.Value);
 					}
 
-					if (ds.Tables[iTableCount].Columns.Contains("allowWildCards")) {
+					if (ds.Tables[iTableIndex].Columns.Contains("allowWildCards")) {
 						cmd.Parameters.Add("@allowWildCards", SqlDbType.Bit, 1, "allowWildCards");
 					} else {
 						cmd.Parameters.AddWithValue("@allowWildCards", DBNull.Value);
 					}
-					if (ds.Tables[iTableCount].Columns.Contains("caseSensitive")) {
+					if (ds.Tables[iTableIndex].Columns.Contains("caseSensitive")) {
 						cmd.Parameters.Add("@caseSensitive", SqlDbType.Bit, 1, "caseSensitive");
 					} else {
 						cmd.Parameters.AddWithValue("@caseSensitive", DBNull.Value);
 					}
-					if (ds.Tables[iTableCount].Columns.Contains("reportDescription")) {
+					if (ds.Tables[iTableIndex].Columns.Contains("reportDescription")) {
 						cmd.Parameters.Add("@reportDescription", SqlDbType.NVarChar, 250, "reportDescription");
 					} else {
 						cmd.Parameters.AddWithValue("@reportDescription", DBNull.Value);
@@ -519,7 +519,7 @@ namespace TorvoTor.PerfectIt.Styles
 				}
 				// Update sends only Added and Modified rows; rows that Fill loaded and nothing
 				// touched produce no SQL.
-				da.Update(ds.Tables[iTableCount]);
+				da.Update(ds.Tables[iTableIndex]);
 
 			} catch (Exception e) {
                 logger.LogCritical(e);
@@ -2467,9 +2467,9 @@ namespace TorvoTor.PerfectIt.Styles
 
 				da.Fill(ds, strTableName);
 
-				int iTableCount = 0;
+				int iTableIndex = 0;
 
-				DataTable dt = ds.Tables[iTableCount];
+				DataTable dt = ds.Tables[iTableIndex];
 
 				#endregion
 				
@@ -2540,7 +2540,7 @@ namespace TorvoTor.PerfectIt.Styles
 																strFindReplaceArrayIgnoreCase[z, y].Substring(0, intNotPlace);
 														}
 
-														DataRow dr = ds.Tables[iTableCount].NewRow();
+														DataRow dr = ds.Tables[iTableIndex].NewRow();
 														dr["searchFor"] = strFindReplaceArrayIgnoreCase[z, 1];
 														dr["replaceWith"] = strFindReplaceArrayIgnoreCase[z, y];
 														dr["wordComment"] = strComments;
@@ -2562,7 +2562,7 @@ namespace TorvoTor.PerfectIt.Styles
 														Test oTest = new Test(logger, (Configuration.TestTypes) lngStylePrefID, Configuration.TestRunTypes.Normal, "");
 														dr["testName"] = oTest.TestType.DisplayName;
 														dr["testNumber"] = Convert.ToString(lngStylePrefID);
-														ds.Tables[iTableCount].Rows.Add(dr);
+														ds.Tables[iTableIndex].Rows.Add(dr);
 													}
 												}
 											}
@@ -2598,7 +2598,7 @@ namespace TorvoTor.PerfectIt.Styles
 													dr["testNumber"] = Convert.ToString(lngStylePrefID);
 													dr["uniqueID"] = Convert.ToString(lngUID);
 													lngUID += 1;
-													ds.Tables[iTableCount].Rows.Add(dr);
+													ds.Tables[iTableIndex].Rows.Add(dr);
 												}
 											}
 										}
@@ -2640,7 +2640,7 @@ namespace TorvoTor.PerfectIt.Styles
 													dr["testNumber"] = Convert.ToString(lngStylePrefID);
 													dr["uniqueID"] = Convert.ToString(lngUID);
 													lngUID += 1;
-													ds.Tables[iTableCount].Rows.Add(dr);
+													ds.Tables[iTableIndex].Rows.Add(dr);
 												}
 											}
 										}
@@ -2673,7 +2673,7 @@ namespace TorvoTor.PerfectIt.Styles
 													dr["testNumber"] = Convert.ToString(lngStylePrefID);
 													dr["uniqueID"] = Convert.ToString(lngUID);
 													lngUID += 1;
-													ds.Tables[iTableCount].Rows.Add(dr);
+													ds.Tables[iTableIndex].Rows.Add(dr);
 												}
 											}
 										}
@@ -2709,7 +2709,7 @@ namespace TorvoTor.PerfectIt.Styles
 														dr["testNumber"] = Convert.ToString(lngStylePrefID);
 														dr["uniqueID"] = Convert.ToString(lngUID);
 														lngUID += 1;
-														ds.Tables[iTableCount].Rows.Add(dr);
+														ds.Tables[iTableIndex].Rows.Add(dr);
 													} else {
 														string strComments = string.Empty;
 														int intNotPlace = strFindReplaceArrayIgnoreCase[z, 2].IndexOf("¬");
@@ -2730,7 +2730,7 @@ namespace TorvoTor.PerfectIt.Styles
 														dr["testNumber"] = Convert.ToString(lngStylePrefID);
 														dr["uniqueID"] = Convert.ToString(lngUID);
 														lngUID += 1;
-														ds.Tables[iTableCount].Rows.Add(dr);
+														ds.Tables[iTableIndex].Rows.Add(dr);
 													}
 												}
 											}
@@ -2843,7 +2843,7 @@ namespace TorvoTor.PerfectIt.Styles
 											dr["testNumber"] = Convert.ToString(lngStylePrefID);
 											dr["uniqueID"] = Convert.ToString(lngUID);
 											lngUID += 1;
-											ds.Tables[iTableCount].Rows.Add(dr);
+											ds.Tables[iTableIndex].Rows.Add(dr);
 
 											if (blnBothYesNo) {
 												lngStylePrefID = (int) Configuration.TestTypes.HyphenationVariants;
@@ -2855,7 +2855,7 @@ namespace TorvoTor.PerfectIt.Styles
 												dr["testNumber"] = Convert.ToString(lngStylePrefID);
 												dr["uniqueID"] = Convert.ToString(lngUID);
 												lngUID += 1;
-												ds.Tables[iTableCount].Rows.Add(dr);
+												ds.Tables[iTableIndex].Rows.Add(dr);
 											}
 										}
 									}
@@ -3246,15 +3246,15 @@ namespace TorvoTor.PerfectIt.Styles
 
 					da.Fill(ds, strTableName);
 
-					int iTableCount = 0;
+					int iTableIndex = 0;
 
-					DataTable dt = ds.Tables[iTableCount];
+					DataTable dt = ds.Tables[iTableIndex];
 
                     Test oTest = new Test(logger, Configuration.TestTypes.CapitalizationOfHeadElements, Configuration.TestRunTypes.Normal, "");
 					string strTestName = oTest.TestType.DisplayName;
 					for (int i = 5; i <= 9; i++)
 					{
-					    DataRow dr = ds.Tables[iTableCount].NewRow();
+					    DataRow dr = ds.Tables[iTableIndex].NewRow();
 					    dr["styleRule_PreferenceID"] = "0";
 					    dr["styleRule_PreferenceName"] = "Consistency";
 					    dr["styleRule_Description"] = "Heading " + Convert.ToString(i);
@@ -3262,7 +3262,7 @@ namespace TorvoTor.PerfectIt.Styles
 					    dr["testName"] = strTestName;
 					    dr["testNumber"] = Convert.ToString(oTest.TestNumber);
 					    dr["uniqueID"] = lngUID;
-					    ds.Tables[iTableCount].Rows.Add(dr);
+					    ds.Tables[iTableIndex].Rows.Add(dr);
 
 					    lngUID += 1;
 					}
