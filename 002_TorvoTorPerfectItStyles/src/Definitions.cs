@@ -2483,7 +2483,7 @@ namespace TorvoTor.PerfectIt.Styles
 							string strToAdd = string.Empty;
 							bool blnReturnValue = false;
 							string strReplacement = string.Empty;
-							int lngStylePrefID = 0;
+							int lngTestNumber = 0;
 							if (i == 1) {
 								switch (x) {
 									case 3:
@@ -2554,14 +2554,14 @@ namespace TorvoTor.PerfectIt.Styles
 														if ((strFindReplaceArrayIgnoreCase[z, 1].Trim() +
 														     strFindReplaceArrayIgnoreCase[z, y].Trim()).IndexOf(" ") > 0)
 														{
-															lngStylePrefID = (int) Configuration.TestTypes.Hyphenation;
+															lngTestNumber = (int) Configuration.TestTypes.Hyphenation;
 														}
 														else {
-															lngStylePrefID = (int) Configuration.TestTypes.HyphenationVariants;
+															lngTestNumber = (int) Configuration.TestTypes.HyphenationVariants;
 														}
-														Test oTest = new Test(logger, (Configuration.TestTypes) lngStylePrefID, Configuration.TestRunTypes.Normal, "");
+														Test oTest = new Test(logger, (Configuration.TestTypes) lngTestNumber, Configuration.TestRunTypes.Normal, "");
 														dr["testName"] = oTest.TestType.DisplayName;
-														dr["testNumber"] = Convert.ToString(lngStylePrefID);
+														dr["testNumber"] = Convert.ToString(lngTestNumber);
 														ds.Tables[iTableIndex].Rows.Add(dr);
 													}
 												}
@@ -2592,10 +2592,10 @@ namespace TorvoTor.PerfectIt.Styles
 													dr["searchFor"] = arrFindTemp[z];
 													dr["replaceWith"] = arrComment[z];
 													dr["wordComment"] = strComments;
-													lngStylePrefID = (int) Configuration.TestTypes.Spelling;
-													Test oTest = new Test(logger, (Configuration.TestTypes) lngStylePrefID, Configuration.TestRunTypes.Normal, "");
+													lngTestNumber = (int) Configuration.TestTypes.Spelling;
+													Test oTest = new Test(logger, (Configuration.TestTypes) lngTestNumber, Configuration.TestRunTypes.Normal, "");
 													dr["testName"] = oTest.TestType.DisplayName;
-													dr["testNumber"] = Convert.ToString(lngStylePrefID);
+													dr["testNumber"] = Convert.ToString(lngTestNumber);
 													dr["uniqueID"] = Convert.ToString(lngUID);
 													lngUID += 1;
 													ds.Tables[iTableIndex].Rows.Add(dr);
@@ -2634,10 +2634,10 @@ namespace TorvoTor.PerfectIt.Styles
 													dr["searchFor"] = arrFindTemp[z];
 													dr["replaceWith"] = arrFindTemp[z + 1];
 													dr["wordComment"] = strComments;
-													lngStylePrefID = (int) Configuration.TestTypes.Initialisms;
-													Test oTest = new Test(logger, (Configuration.TestTypes) lngStylePrefID, Configuration.TestRunTypes.Normal, "");
+													lngTestNumber = (int) Configuration.TestTypes.Initialisms;
+													Test oTest = new Test(logger, (Configuration.TestTypes) lngTestNumber, Configuration.TestRunTypes.Normal, "");
 													dr["testName"] = oTest.TestType.DisplayName;
-													dr["testNumber"] = Convert.ToString(lngStylePrefID);
+													dr["testNumber"] = Convert.ToString(lngTestNumber);
 													dr["uniqueID"] = Convert.ToString(lngUID);
 													lngUID += 1;
 													ds.Tables[iTableIndex].Rows.Add(dr);
@@ -2667,10 +2667,10 @@ namespace TorvoTor.PerfectIt.Styles
 													DataRow dr = ds.Tables[0].NewRow();
 													dr["searchFor"] = arrFindTemp[z];
 													dr["wordComment"] = strComments;
-													lngStylePrefID = (int) Configuration.TestTypes.CommentsLeftBehind;
-													Test oTest = new Test(logger, (Configuration.TestTypes) lngStylePrefID, Configuration.TestRunTypes.Normal, "");
+													lngTestNumber = (int) Configuration.TestTypes.CommentsLeftBehind;
+													Test oTest = new Test(logger, (Configuration.TestTypes) lngTestNumber, Configuration.TestRunTypes.Normal, "");
 													dr["testName"] = oTest.TestType.DisplayName;
-													dr["testNumber"] = Convert.ToString(lngStylePrefID);
+													dr["testNumber"] = Convert.ToString(lngTestNumber);
 													dr["uniqueID"] = Convert.ToString(lngUID);
 													lngUID += 1;
 													ds.Tables[iTableIndex].Rows.Add(dr);
@@ -2703,10 +2703,10 @@ namespace TorvoTor.PerfectIt.Styles
 														DataRow dr = ds.Tables[0].NewRow();
 														dr["replaceWith"] = strFindReplaceArrayIgnoreCase[z, 1];
 														dr["wordComment"] = strComments;
-														lngStylePrefID = (int) Configuration.TestTypes.CapitalizationInAnElement;
-														Test oTest = new Test(logger, (Configuration.TestTypes) lngStylePrefID, Configuration.TestRunTypes.Normal, "");
+														lngTestNumber = (int) Configuration.TestTypes.CapitalizationInAnElement;
+														Test oTest = new Test(logger, (Configuration.TestTypes) lngTestNumber, Configuration.TestRunTypes.Normal, "");
 														dr["testName"] = oTest.TestType.DisplayName;
-														dr["testNumber"] = Convert.ToString(lngStylePrefID);
+														dr["testNumber"] = Convert.ToString(lngTestNumber);
 														dr["uniqueID"] = Convert.ToString(lngUID);
 														lngUID += 1;
 														ds.Tables[iTableIndex].Rows.Add(dr);
@@ -2724,10 +2724,10 @@ namespace TorvoTor.PerfectIt.Styles
 														dr["searchFor"] = strFindReplaceArrayIgnoreCase[z, 1];
 														dr["replaceWith"] = strFindReplaceArrayIgnoreCase[z, 2];
 														dr["wordComment"] = strComments;
-														lngStylePrefID = (int) Configuration.TestTypes.MissingSpaceAfterPunctuation;
-														Test oTest = new Test(logger, (Configuration.TestTypes) lngStylePrefID, Configuration.TestRunTypes.Normal, "");
+														lngTestNumber = (int) Configuration.TestTypes.MissingSpaceAfterPunctuation;
+														Test oTest = new Test(logger, (Configuration.TestTypes) lngTestNumber, Configuration.TestRunTypes.Normal, "");
 														dr["testName"] = oTest.TestType.DisplayName;
-														dr["testNumber"] = Convert.ToString(lngStylePrefID);
+														dr["testNumber"] = Convert.ToString(lngTestNumber);
 														dr["uniqueID"] = Convert.ToString(lngUID);
 														lngUID += 1;
 														ds.Tables[iTableIndex].Rows.Add(dr);
@@ -2745,34 +2745,34 @@ namespace TorvoTor.PerfectIt.Styles
 								blnReturnValue = true;
 								switch (x) {
 									case 1:
-										lngStylePrefID = (int) Configuration.TestTypes.Hyphenation;
-										LearnOrReturnAString(true, lngStylePrefID, ref strToAdd);
+										lngTestNumber = (int) Configuration.TestTypes.Hyphenation;
+										LearnOrReturnAString(true, lngTestNumber, ref strToAdd);
 										blnReturnValue = true;
 										Change_CheckList[x, i] = true;
 										break;
 									case 11:
-										lngStylePrefID = (int) Configuration.TestTypes.Contractions;
-										LearnOrReturnAString(true, lngStylePrefID, ref strToAdd);
+										lngTestNumber = (int) Configuration.TestTypes.Contractions;
+										LearnOrReturnAString(true, lngTestNumber, ref strToAdd);
 										Change_CheckList[x, i] = true;
 										break;
 									case 4:
-										lngStylePrefID = (int) Configuration.TestTypes.CommonTypos;
-										LearnOrReturnAString(true, lngStylePrefID, ref strToAdd);
+										lngTestNumber = (int) Configuration.TestTypes.CommonTypos;
+										LearnOrReturnAString(true, lngTestNumber, ref strToAdd);
 										Change_CheckList[x, i] = true;
 										break;
 									case 6:
-										lngStylePrefID = (int) Configuration.TestTypes.CapitalizationInAnElement;
-										LearnOrReturnAString(true, lngStylePrefID, ref strToAdd);
+										lngTestNumber = (int) Configuration.TestTypes.CapitalizationInAnElement;
+										LearnOrReturnAString(true, lngTestNumber, ref strToAdd);
 										Change_CheckList[x, i] = true;
 										break;
 									case 7:
-										lngStylePrefID = (int) Configuration.TestTypes.Spelling;
-										LearnOrReturnAString(true, lngStylePrefID, ref strToAdd);
+										lngTestNumber = (int) Configuration.TestTypes.Spelling;
+										LearnOrReturnAString(true, lngTestNumber, ref strToAdd);
 										Change_CheckList[x, i] = true;
 										break;
 									case 2:
-										lngStylePrefID = (int) Configuration.TestTypes.MissingSpaceAfterPunctuation;
-										LearnOrReturnAString(true, lngStylePrefID, ref strToAdd);
+										lngTestNumber = (int) Configuration.TestTypes.MissingSpaceAfterPunctuation;
+										LearnOrReturnAString(true, lngTestNumber, ref strToAdd);
 										Change_CheckList[x, i] = true;
 										break;
 									default:
@@ -2824,11 +2824,11 @@ namespace TorvoTor.PerfectIt.Styles
 											if (x == 1) {
 												if (!string.IsNullOrEmpty(arrNumeralTemp[z])) {
 													if (arrNumeralTemp[z].IndexOf(" ") > -1) {
-														lngStylePrefID = (int) Configuration.TestTypes.Hyphenation;
+														lngTestNumber = (int) Configuration.TestTypes.Hyphenation;
 													} else if (arrNumeralTemp[z].IndexOf("-") == -1) {
-														lngStylePrefID = (int) Configuration.TestTypes.HyphenationVariants;
+														lngTestNumber = (int) Configuration.TestTypes.HyphenationVariants;
 													} else {
-														lngStylePrefID = (int) Configuration.TestTypes.Hyphenation;
+														lngTestNumber = (int) Configuration.TestTypes.Hyphenation;
 														blnBothYesNo = true;
 													}
 												}
@@ -2838,21 +2838,21 @@ namespace TorvoTor.PerfectIt.Styles
 											// ignoreWord 1 marks the row as an exclusion, which
 											// BespokeExists collects into strExclude.
 											dr["ignoreWord"] = 1;
-											Test oTest = new Test(logger, (Configuration.TestTypes) lngStylePrefID, Configuration.TestRunTypes.Normal, "");
+											Test oTest = new Test(logger, (Configuration.TestTypes) lngTestNumber, Configuration.TestRunTypes.Normal, "");
 											dr["testName"] = oTest.TestType.DisplayName;
-											dr["testNumber"] = Convert.ToString(lngStylePrefID);
+											dr["testNumber"] = Convert.ToString(lngTestNumber);
 											dr["uniqueID"] = Convert.ToString(lngUID);
 											lngUID += 1;
 											ds.Tables[iTableIndex].Rows.Add(dr);
 
 											if (blnBothYesNo) {
-												lngStylePrefID = (int) Configuration.TestTypes.HyphenationVariants;
+												lngTestNumber = (int) Configuration.TestTypes.HyphenationVariants;
 												dr = ds.Tables[0].NewRow();
 												dr["searchFor"] = strAdd;
 												dr["ignoreWord"] = 1;
-												oTest = new Test(logger, (Configuration.TestTypes) lngStylePrefID, Configuration.TestRunTypes.Normal, "");
+												oTest = new Test(logger, (Configuration.TestTypes) lngTestNumber, Configuration.TestRunTypes.Normal, "");
 												dr["testName"] = oTest.TestType.DisplayName;
-												dr["testNumber"] = Convert.ToString(lngStylePrefID);
+												dr["testNumber"] = Convert.ToString(lngTestNumber);
 												dr["uniqueID"] = Convert.ToString(lngUID);
 												lngUID += 1;
 												ds.Tables[iTableIndex].Rows.Add(dr);
