@@ -3990,12 +3990,12 @@ namespace TorvoTor.PerfectIt.Styles
 		/// </summary>
 		public bool blnVerifyPerfectItOldFile(string strFileText, ref string strExcFile, ref string strFindFile)
 		{
-			bool blnIsDude = false;
+			bool blnHasSeparator = false;
 
-			string strDude = "-------------PerfectItFile-------------";
-			int intPosition = strFileText.IndexOf(strDude);
+			string strSeparator = "-------------PerfectItFile-------------";
+			int intPosition = strFileText.IndexOf(strSeparator);
             if (intPosition > -1) {
-				blnIsDude = true;
+				blnHasSeparator = true;
 
 				if (intPosition > 1) {
 					// Takes the text before the separator minus the one character just ahead of
@@ -4006,20 +4006,20 @@ namespace TorvoTor.PerfectIt.Styles
 					strExcFile = "";
 				}
 
-				if (strFileText.Length > intPosition + strDude.Length) {
+				if (strFileText.Length > intPosition + strSeparator.Length) {
 					// Takes the tail starting at the separator's last character; it is read line
 					// by line, so that character only joins the first line.
-					int intReplace = strFileText.Length - intPosition - strDude.Length + 1;
+					int intReplace = strFileText.Length - intPosition - strSeparator.Length + 1;
 					strFindFile = strFileText.Substring(strFileText.Length - intReplace, intReplace);
 				} else {
 					strFindFile = "";
 				}
 			} else {
-				blnIsDude = false;
+				blnHasSeparator = false;
 			}
 			this.strOldFindFile = strFindFile;
 			this.strOldExcludeFile = strExcFile;
-			return blnIsDude;
+			return blnHasSeparator;
 		}		
 		#endregion
 
