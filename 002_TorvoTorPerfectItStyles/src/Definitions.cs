@@ -3719,8 +3719,8 @@ namespace TorvoTor.PerfectIt.Styles
 					for (int z = 0; z <= arrTemporary.GetUpperBound(0); z++) {
 						if (z % 2 == 0) {
 							strReturned = arrTemporary[z + 1];
-							string lngAdd = arrTemporary[z];
-							switch (lngAdd) {
+							string strKey = arrTemporary[z];
+							switch (strKey) {
 								case "1":
 									arrStringsBigPreferences[1] = strReturned;
 									break;
