@@ -1830,10 +1830,10 @@ namespace TorvoTor.PerfectIt.Styles
 				// under different test numbering lines up with this database.
 				this.UpdateTestNumbers(ref dtT);
 
-				// arrBooleans marks imported rows that found no match and must be added; arrInts
-				// caches each target row's test number by row index.
-				bool[] arrBooleans = new bool[dtT.Rows.Count];
-				int[] arrInts = new int[dt.Rows.Count];
+				// arrRowsToAdd marks imported rows that found no match and must be added;
+				// arrTestNumbers caches each target row's test number by row index.
+				bool[] arrRowsToAdd = new bool[dtT.Rows.Count];
+				int[] arrTestNumbers = new int[dt.Rows.Count];
 
 				int intArrayCount = 0;
 
@@ -1842,7 +1842,7 @@ namespace TorvoTor.PerfectIt.Styles
 					int lngTestNumber = 0;
 					if (dr["testNumber"] != null)
 					{
-						arrInts[intArrayCount] = Convert.ToInt32(dr["testNumber"].ToString());
+						arrTestNumbers[intArrayCount] = Convert.ToInt32(dr["testNumber"].ToString());
 						lngTestNumber = Convert.ToInt32(dr["testNumber"].ToString());
 
 						// A test-0 row named "Read only" in the target sheet blocks saving.
@@ -1956,12 +1956,12 @@ namespace TorvoTor.PerfectIt.Styles
 					// matched or added; on import every row is considered.
 					if (lngTestNumber > 0 | blnImport) {
 						bool blnFound = false;
-                        for (int intArrayCount1 = 0; intArrayCount1 < dt.Rows.Count; intArrayCount1++)
+                        for (int intRow = 0; intRow < dt.Rows.Count; intRow++)
 						{
-						    DataRow dr = dt.Rows[intArrayCount1];
+						    DataRow dr = dt.Rows[intRow];
 						    // Matching stays within one test number, so equal text under different
 						    // tests does not count as a duplicate.
-						    if (lngTestNumber == arrInts[intArrayCount1])
+						    if (lngTestNumber == arrTestNumbers[intRow])
 						    {
 						        if (blnDescription)
 						        {
@@ -2009,18 +2009,18 @@ namespace TorvoTor.PerfectIt.Styles
 						                    blnFound = true;
 						                    // Both sides start as "", so a NULL and an empty
 						                    // string compare equal and do not count as a change.
-						                    string strT = string.Empty;
-						                    string strU = string.Empty;
+						                    string strImported = string.Empty;
+						                    string strExisting = string.Empty;
 						                    if (!string.IsNullOrEmpty(drT["replaceWith"].ToString()))
 						                    {
-						                        strT = drT["replaceWith"].ToString();
+						                        strImported = drT["replaceWith"].ToString();
 						                    }
 						                    if (!string.IsNullOrEmpty(dr["replaceWith"].ToString()))
 						                    {
-						                        strU = dr["replaceWith"].ToString();
+						                        strExisting = dr["replaceWith"].ToString();
 						                    }
 
-						                    if (strU != strT)
+						                    if (strExisting != strImported)
 						                    {
 						                        dr["replaceWith"] = drT["replaceWith"];
 						                    }
@@ -2029,15 +2029,15 @@ namespace TorvoTor.PerfectIt.Styles
 						                    {
 						                        if (!string.IsNullOrEmpty(drT["wordComment"].ToString()))
 						                        {
-						                            strT = drT["wordComment"].ToString();
+						                            strImported = drT["wordComment"].ToString();
 						                        }
 
 						                        if (!string.IsNullOrEmpty(dr["wordComment"].ToString()))
 						                        {
-						                            strU = dr["wordComment"].ToString();
+						                            strExisting = dr["wordComment"].ToString();
 						                        }
 
-						                        if (strU != strT)
+						                        if (strExisting != strImported)
 						                        {
 						                            dr["wordComment"] = drT["wordComment"];
 						                        }
@@ -2052,19 +2052,19 @@ namespace TorvoTor.PerfectIt.Styles
 						            if (dr["replaceWith"].ToString() == drT["replaceWith"].ToString())
 						            {
 						                blnFound = true;
-						                string strT = string.Empty;
-						                string strU = string.Empty;
+						                string strImported = string.Empty;
+						                string strExisting = string.Empty;
 						                if (!string.IsNullOrEmpty(drT["searchFor"].ToString()))
 						                {
-						                    strT = drT["searchFor"].ToString();
+						                    strImported = drT["searchFor"].ToString();
 						                }
 
 						                if (!string.IsNullOrEmpty(dr["searchFor"].ToString()))
 						                {
-						                    strU = dr["searchFor"].ToString();
+						                    strExisting = dr["searchFor"].ToString();
 						                }
 
-						                if (strU != strT)
+						                if (strExisting != strImported)
 						                {
 						                    dr["searchFor"] = drT["searchFor"];
 						                }
@@ -2073,15 +2073,15 @@ namespace TorvoTor.PerfectIt.Styles
 						                {
 						                    if (!string.IsNullOrEmpty(drT["wordComment"].ToString()))
 						                    {
-						                        strT = drT["wordComment"].ToString();
+						                        strImported = drT["wordComment"].ToString();
 						                    }
 
 						                    if (!string.IsNullOrEmpty(dr["wordComment"].ToString()))
 						                    {
-						                        strU = dr["wordComment"].ToString();
+						                        strExisting = dr["wordComment"].ToString();
 						                    }
 
-						                    if (strU != strT)
+						                    if (strExisting != strImported)
 						                    {
 						                        dr["wordComment"] = drT["wordComment"];
 						                    }
@@ -2094,7 +2094,7 @@ namespace TorvoTor.PerfectIt.Styles
 						
 						// No target row matched, so this imported row is marked to be added.
 						if (blnFound == false) {
-							arrBooleans[intArrayCount] = true;
+							arrRowsToAdd[intArrayCount] = true;
 						}
 
 					}
@@ -2104,7 +2104,7 @@ namespace TorvoTor.PerfectIt.Styles
 				intArrayCount = 0;
 				foreach (DataRow drT in dtT.Rows)
 				{
-				    if (arrBooleans[intArrayCount])
+				    if (arrRowsToAdd[intArrayCount])
 				    {
 				        // Added rows take IDs counting up from GetUID's result, so each gets a
 				        // distinct key for the insert command.
