@@ -2432,7 +2432,7 @@ namespace TorvoTor.PerfectIt.Styles
 			int[] lngHeaderArray = new int[3];
 			string[,] strFindReplaceArrayIgnoreCase = new string[1, 1];
 			string[] arrFindTemp = new string[2];
-			string[] arrNumeralTemp = new string[3];
+			string[] arrExcludeTemp = new string[3];
 
 			try {
 				// Sets CurrentStyle only when it is empty, so GetUID reads this table only in that
@@ -2781,13 +2781,13 @@ namespace TorvoTor.PerfectIt.Styles
 								}
 
 								if (blnReturnValue & !string.IsNullOrEmpty(strToAdd)) {
-									arrNumeralTemp = strToAdd.Split(';');
+									arrExcludeTemp = strToAdd.Split(';');
 									// The loop stops before the last piece, which after a trailing
 									// ';' is empty: "foo;bar;" splits into three pieces and uses
 									// the first two.
-									for (int z = 0; z < arrNumeralTemp.GetUpperBound(0); z++) {
-										if (!string.IsNullOrEmpty(arrNumeralTemp[z])) {
-											string strAdd = arrNumeralTemp[z];
+									for (int z = 0; z < arrExcludeTemp.GetUpperBound(0); z++) {
+										if (!string.IsNullOrEmpty(arrExcludeTemp[z])) {
+											string strAdd = arrExcludeTemp[z];
 											// Abbreviations keep their case; capitals phrases
 											// become one capital then lowercase per word, so
 											// "HELLO WORLD" becomes "Hello World"; all other
@@ -2817,19 +2817,19 @@ namespace TorvoTor.PerfectIt.Styles
 											}
 
 											IncreaseArrayCount(ref intArrayCount, ref strStringLearn);
-											bool blnBothYesNo = false;
+											bool blnBothTests = false;
 											// A space selects Hyphenation, no hyphen selects
 											// HyphenationVariants, and a hyphen without a space
 											// stores the word under both tests.
 											if (x == 1) {
-												if (!string.IsNullOrEmpty(arrNumeralTemp[z])) {
-													if (arrNumeralTemp[z].IndexOf(" ") > -1) {
+												if (!string.IsNullOrEmpty(arrExcludeTemp[z])) {
+													if (arrExcludeTemp[z].IndexOf(" ") > -1) {
 														lngTestNumber = (int) Configuration.TestTypes.Hyphenation;
-													} else if (arrNumeralTemp[z].IndexOf("-") == -1) {
+													} else if (arrExcludeTemp[z].IndexOf("-") == -1) {
 														lngTestNumber = (int) Configuration.TestTypes.HyphenationVariants;
 													} else {
 														lngTestNumber = (int) Configuration.TestTypes.Hyphenation;
-														blnBothYesNo = true;
+														blnBothTests = true;
 													}
 												}
 											}
@@ -2845,7 +2845,7 @@ namespace TorvoTor.PerfectIt.Styles
 											lngUID += 1;
 											ds.Tables[iTableIndex].Rows.Add(dr);
 
-											if (blnBothYesNo) {
+											if (blnBothTests) {
 												lngTestNumber = (int) Configuration.TestTypes.HyphenationVariants;
 												dr = ds.Tables[0].NewRow();
 												dr["searchFor"] = strAdd;
