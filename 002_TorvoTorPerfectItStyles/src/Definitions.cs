@@ -2299,7 +2299,7 @@ namespace TorvoTor.PerfectIt.Styles
 			// 61 slots so the index equals the test number; slot 0 stays empty and is never
 			// compared.
 			string[] arrTests = new string[61];
-			string strConsistency = Convert.ToString((int) Configuration.TestTypes.Dashes);
+			string strDashes = Convert.ToString((int) Configuration.TestTypes.Dashes);
 			string[] prefs = new PunctuationSigns().BespokeOptions((int) Configuration.TestTypes.Dashes);
 			for (int i = 1; i <= arrTests.GetUpperBound(0); i++) {
 				Test oTest = new Test(logger, (Configuration.TestTypes) i, Configuration.TestRunTypes.Normal, "");
@@ -2324,7 +2324,7 @@ namespace TorvoTor.PerfectIt.Styles
 			        }
 			    }
 
-			    if (dr["testNumber"].ToString() == strConsistency)
+			    if (dr["testNumber"].ToString() == strDashes)
 			    {
 			        if (dr["styleRule_PreferenceName"].ToString() == "No hyphen")
 			        {
