@@ -341,11 +341,10 @@ namespace TorvoTor.PerfectIt.Styles
 					{
 					    if (Convert.ToString(iTestNumber) == dr["testNumber"].ToString())
 					    {
-					        // For test numbers 19 and 13 several rows share the test number, so
-					        // only the row whose description matches is changed and the loop
-					        // stops; for every other test all rows of that number get the new
-					        // preference.
-					        if (iTestNumber == 19 | iTestNumber == 13)
+					        // For Dashes and MeasurementsAnalyzedWithWords several rows share the test
+					        // number, so only the row whose description matches is changed and the loop
+					        // stops; for every other test all rows of that number get the new preference.
+					        if (iTestNumber == (int) Configuration.TestTypes.Dashes | iTestNumber == (int) Configuration.TestTypes.MeasurementsAnalyzedWithWords)
 					        {
 					            if (dr["styleRule_Description"].ToString() == strStyleDescription)
 					            {
