@@ -542,7 +542,6 @@ namespace TorvoTor.PerfectIt.Styles
 			string[] strTableNames = new string[1];
 
 			try {
-				con = new SqlCeConnection();
 				// The folder argument picks which database file is listed, so migration can list
 				// the older and newer files in turn.
 				this.Connect(strFolder);
@@ -555,8 +554,6 @@ namespace TorvoTor.PerfectIt.Styles
                         FROM  
                             INFORMATION_SCHEMA.TABLES";
 
-
-				SqlCeCommand cmd = new SqlCeCommand(strSQL, con);
 
 				da = new SqlCeDataAdapter(strSQL, con);
 
@@ -678,8 +675,6 @@ namespace TorvoTor.PerfectIt.Styles
                             WHERE  
                                 testNumber = " + FunctionChooser;
 
-                    SqlCeCommand cmd = new SqlCeCommand(strSQL, con);
-
 					da = new SqlCeDataAdapter(strSQL, con);
 
 					DataSet ds = new DataSet(this.CurrentStyle);
@@ -709,7 +704,7 @@ namespace TorvoTor.PerfectIt.Styles
 
 					// The exclusion string starts with one separator, so every word is bounded on
 					// both sides, as in "¬colour¬grey¬".
-					this.strExclude = strSeparateCharacter ?? "";
+					this.strExclude = strSeparateCharacter;
 
 					foreach (DataRow dr in dt.Rows)
                     {
@@ -952,8 +947,6 @@ namespace TorvoTor.PerfectIt.Styles
                         FROM " + strQuote + EscapeName(this.CurrentStyle, strQuote) + strQuote + @"              
                         WHERE  
                             sectionToDisplay = 'textSections'";
-
-                SqlCeCommand cmd = new SqlCeCommand(strSQL, con);
 
 				da = new SqlCeDataAdapter(strSQL, con);
 
@@ -1406,8 +1399,6 @@ namespace TorvoTor.PerfectIt.Styles
                             testNumber
                         FROM " + strQuote + EscapeName(this.CurrentStyle, strQuote) + strQuote;
 
-				SqlCeCommand cmd = new SqlCeCommand(strSQL, con);
-
 				da = new SqlCeDataAdapter(strSQL, con);
 
 				DataSet ds = new DataSet(this.CurrentStyle);
@@ -1674,8 +1665,7 @@ namespace TorvoTor.PerfectIt.Styles
 			DbType dbtype = (DbType) typeConvert.ConvertFrom(type.Name);
 			SqlCeParameter p = new SqlCeParameter();
 			p.DbType = dbtype;
-			SqlDbType sqldbtype = p.SqlDbType;
-			return sqldbtype;
+			return p.SqlDbType;
 		}
 		
 		/// <summary>
@@ -1713,8 +1703,7 @@ namespace TorvoTor.PerfectIt.Styles
 				strText.Length = strText.Length - 2;
 			}
 			strText.Append(")");
-			string sql = strText.ToString();
-			return sql;
+			return strText.ToString();
 		}
 		
 		/// <summary>
@@ -1868,7 +1857,7 @@ namespace TorvoTor.PerfectIt.Styles
 				// only.
 				foreach (DataColumn dc in dtT.Columns)
 				{
-					strColumns = strColumns + ";" + dc.ColumnName.ToString() + ";";
+					strColumns = strColumns + ";" + dc.ColumnName + ";";
 				}
 
 				foreach (DataRow drT in dtT.Rows)
@@ -2367,8 +2356,6 @@ namespace TorvoTor.PerfectIt.Styles
                         FROM " + strQuote + EscapeName(this.CurrentStyle, strQuote) + strQuote + @"              
                         WHERE  
                             testNumber = 0";
-
-				SqlCeCommand cmd = new SqlCeCommand(strSQL, con);
 
 				da = new SqlCeDataAdapter(strSQL, con);
 
@@ -3376,10 +3363,7 @@ namespace TorvoTor.PerfectIt.Styles
 			lngToIncrease += 1;
 			if (lngToIncrease > arrStringsForCheck.GetUpperBound(0)) {
 				MultiArrayAdjuster oChanges = new MultiArrayAdjuster(arrStringsForCheck);
-				string[,] tempArray;
-
-				tempArray = oChanges.GrowMultiDStringArray(1000, 12);
-				arrStringsForCheck = tempArray;
+				arrStringsForCheck = oChanges.GrowMultiDStringArray(1000, 12);
 			}
 		}
 		
