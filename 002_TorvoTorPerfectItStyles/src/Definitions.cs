@@ -4074,22 +4074,22 @@ namespace TorvoTor.PerfectIt.Styles
 				// below stops after the first location whose folder exists.
 				for (int i = 0; i <= 1; i++) {
 					try {
-						string strAppDataFloat = string.Empty;
+						string strBaseFolder = string.Empty;
 						if (i == 0) {
-							strAppDataFloat = Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData);
+							strBaseFolder = Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData);
 						} else {
-							strAppDataFloat = ProgramFilesx86();
+							strBaseFolder = ProgramFilesx86();
 						}
 
-						string strFolderFloat = Path.Combine(strAppDataFloat, "PerfectIt");
+						string strListsFolder = Path.Combine(strBaseFolder, "PerfectIt");
 
-						if (Directory.Exists(strFolderFloat)) {
+						if (Directory.Exists(strListsFolder)) {
 
-							string strCustomExcX86 = Path.Combine(strFolderFloat, "CustomExclusionLists.cfg");
-							string strCustomFindX86 = Path.Combine(strFolderFloat, "CustomFindLists.cfg");
+							string strCustomExcRoot = Path.Combine(strListsFolder, "CustomExclusionLists.cfg");
+							string strCustomFindRoot = Path.Combine(strListsFolder, "CustomFindLists.cfg");
 							// Lists found in the root folder become a style whose fixed name
 							// depends on the location.
-							if (CanWeAddStyle(strCustomExcX86, strCustomFindX86))
+							if (CanWeAddStyle(strCustomExcRoot, strCustomFindRoot))
 							{
 								if (i == 0) {
 									this.UpgradeVersionOneStyle("Version 1 Settings", true);
@@ -4104,7 +4104,7 @@ namespace TorvoTor.PerfectIt.Styles
 						try {
 							// Searches every nested folder; a missing root throws
 							// DirectoryNotFoundException, which leaves blnFolderExists false.
-							strPossibleFolders = Directory.GetDirectories(strFolderFloat, "*", SearchOption.AllDirectories);
+							strPossibleFolders = Directory.GetDirectories(strListsFolder, "*", SearchOption.AllDirectories);
 							blnFolderExists = true;
 						} catch (DirectoryNotFoundException e) {
 						}
